@@ -49,7 +49,7 @@ namespace Checker2
         private void SendFile(string param)
         {
             string file = param.ToString();
-            string name = file.Remove(0, file.LastIndexOf("\\") + 1);
+            string name = Path.GetFileName(file);
             for (int i = 0; i < 3; i++)
             {
                 try
@@ -78,7 +78,7 @@ namespace Checker2
         public bool CheckLastFile()
         {
             string file = LastFile(pathLogs);
-            string name = file.Remove(0, file.LastIndexOf("\\") + 1);
+            string name = Path.GetFileName(file);
 
             FtpWebRequest request =
                 (FtpWebRequest)WebRequest.Create(URL);

@@ -59,9 +59,9 @@ namespace Checker2
                 string[] folders = Directory.GetDirectories(this.path);
                 foreach (var folder in folders)
                 {
-                    // Takes the text after the last backslash. List.Contains is case-sensitive, so
+                    // Takes the folder's own name. List.Contains is case-sensitive, so
                     // only exact names from folderNames are reported.
-                    string folderName = folder.Substring(folder.LastIndexOf('\\') + 1);
+                    string folderName = Path.GetFileName(folder);
                     if (folderNames.Contains(folderName))
                     {
                         // Counts only files directly in the folder. A listed folder that is absent

@@ -69,9 +69,9 @@ namespace Checker2
         }
         private DateTime LastFile(string path)
         {
-            if (File.Exists(path + "\\CardServer.dll"))
+            if (File.Exists(Path.Combine(path, "CardServer.dll")))
             {
-                return File.GetCreationTime(path + "\\CardServer.dll");
+                return File.GetCreationTime(Path.Combine(path, "CardServer.dll"));
             }
             else
             {
