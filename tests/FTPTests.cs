@@ -13,7 +13,6 @@ namespace Checker2.Tests
             File.WriteAllText(Path.Combine(logs, "a.log"), "old");
             File.SetLastWriteTime(Path.Combine(logs, "a.log"), DateTime.Now.AddHours(-1));
             File.WriteAllText(Path.Combine(logs, "b.log"), "newest");
-            File.WriteAllText(Path.Combine(logs, "CardServer.dll"), "");
             return new FTP(Loaded.From(new Settings
             {
                 URLFTP = url + "auto", FTPlogin = "checker", FTPpassword = "secret", pathLogs = logs
@@ -51,9 +50,8 @@ namespace Checker2.Tests
         [Fact]
         public void A_log_folder_without_logs_throws()
         {
-            FTP ftp = Build("ftp://127.0.0.1/");
-            File.Delete(Path.Combine(logs, "a.log"));
-            File.Delete(Path.Combine(logs, "b.log"));
+            File.WriteAllText(Path.Combine(logs, "CardServer.dll"), "");
+            FTP ftp = new FTP(Loaded.From(new Settings { pathLogs = logs }));
 
             Assert.Throws<Exception>(() => ftp.SendLastFile());
         }
