@@ -39,15 +39,14 @@ namespace Checker2
             {
                 Check(() =>
                 {
-                    if (minute % online.interval != 0)
+                    if (minute % online.interval == 0)
                     {
-                        return;
-                    }
-                    Result result = online.Send();
-                    Console.WriteLine(DateTime.Now + " Онлайн: " + result);
-                    if (result == Result.NeedUpload && settings.needFTP && uploadThreadsCount == 0)
-                    {
-                        Upload(ftp.SendLastFileCopy);
+                        Result result = online.Send();
+                        Console.WriteLine(DateTime.Now + " Онлайн: " + result);
+                        if (result == Result.NeedUpload && settings.needFTP)
+                        {
+                            Upload(ftp.SendLastFileCopy);
+                        }
                     }
                 });
                 Check(() =>
@@ -73,7 +72,7 @@ namespace Checker2
                         lastFTPDay = DateTime.Today;
                         bool sent = ftp.CheckLastFile();
                         Console.WriteLine(DateTime.Now + " Последний лог на FTP: " + sent);
-                        if (!sent && uploadThreadsCount == 0)
+                        if (!sent)
                         {
                             Upload(ftp.SendLastFile);
                         }
@@ -95,8 +94,13 @@ namespace Checker2
             }
         }
 
+        // Starts an upload thread unless one is under way.
         static void Upload(Action send)
         {
+            if (uploadThreadsCount != 0)
+            {
+                return;
+            }
             uploadThreadsCount++;
             new Thread(() =>
             {
