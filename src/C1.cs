@@ -49,6 +49,11 @@ namespace Checker2
                     Console.WriteLine("Ошибка в пути к файлу базы данных 1C: " + ex.Message);
                     return false;
                 }
+                if (!File.Exists(this.pathTo1CDB))
+                {
+                    Console.WriteLine("Файл базы данных 1C не найден: " + this.pathTo1CDB);
+                    return false;
+                }
                 Console.WriteLine("Дата изменения файла 1Cv8.1CD: " + fileModificationTime.ToString("yyyy-MM-dd,HH:mm:ss"));
                 Console.WriteLine("Дата последнего бэкапа: " + lastBackup.ToString("yyyy-MM-dd,HH:mm:ss"));
 
@@ -70,7 +75,7 @@ namespace Checker2
                 // query unescaped. Any HTTP error status raises a WebException, so true means only
                 // that a response arrived.
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(this.URL + "?id=" + this.id + "&lastbackup=" + lastBackup.ToString("yyyy-MM-dd,HH:mm:ss"));
-                HttpWebResponse responce = (HttpWebResponse)request.GetResponse();
+                using HttpWebResponse responce = (HttpWebResponse)request.GetResponse();
 
                 return true;
             }

@@ -59,9 +59,9 @@ namespace Checker2
                     request.Credentials =
                         new NetworkCredential(login, password);
                     request.Method = WebRequestMethods.Ftp.UploadFile;
-                    FileStream fs = new FileStream(file, FileMode.Open,
+                    using FileStream fs = new FileStream(file, FileMode.Open,
                         FileAccess.Read);
-                    Stream ftpstream = request.GetRequestStream();
+                    using Stream ftpstream = request.GetRequestStream();
                     fs.CopyTo(ftpstream);
                     ftpstream.Close();
                     fs.Close();

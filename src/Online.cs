@@ -50,10 +50,10 @@ namespace Checker2
             try
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(link);
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                using HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 if (response.ContentLength != 0)
                 {
-                    StreamReader reader = new StreamReader
+                    using StreamReader reader = new StreamReader
                         (response.GetResponseStream(), Encoding.UTF8);
                     if (reader.ReadToEnd() == "1")
                     {

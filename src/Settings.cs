@@ -52,7 +52,7 @@ namespace Checker2
         }
         public bool Load(string file)
         {
-            FileStream fs = new FileStream(file, FileMode.Open);
+            using FileStream fs = new FileStream(file, FileMode.Open);
             Settings settings = (Settings)serializer.Deserialize(fs);
             fs.Close();
             if (settings.computerId == "auto")

@@ -34,8 +34,12 @@ namespace Checker2.Tests
             Write(Path.Combine(backups, "old.zip"), newest.AddDays(-3));
             Write(Path.Combine(backups, "new.zip"), newest);
             Write(database, newest.AddDays(2));
+            server.Body = "ok";
 
-            Assert.True(Build().Send());
+            C1 c1 = Build();
+            Assert.True(c1.Send());
+            Assert.True(c1.Send());
+            Assert.Single(server.Clients);
 
             var (path, query) = server.Request(0);
             Assert.Equal("/check1c.php", path);
@@ -57,11 +61,15 @@ namespace Checker2.Tests
         }
 
         [Fact]
-        public void Send_fails_and_sends_nothing_for_an_empty_backup_folder()
+        public void Send_fails_and_sends_nothing_for_an_empty_backup_folder_or_a_missing_database()
         {
             Write(database, newest);
-
             Assert.False(Build().Send());
+
+            File.Delete(database);
+            Write(Path.Combine(backups, "new.zip"), newest);
+            Assert.False(Build().Send());
+
             Assert.Empty(server.Requests);
         }
     }

@@ -36,8 +36,12 @@ namespace Checker2.Tests
             Fill(root, "FULL_IN", 3);
             Fill(root, "in", 5);
             Fill(root, "OTHER", 6);
+            server.Body = "ok";
 
-            Assert.True(Build(root).Send());
+            FolderCheck check = Build(root);
+            Assert.True(check.Send());
+            Assert.True(check.Send());
+            Assert.Single(server.Clients);
 
             var (path, query) = server.Request(0);
             Assert.Equal("/checkfolders.php", path);

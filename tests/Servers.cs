@@ -9,11 +9,13 @@ using System.Threading;
 
 namespace Checker2.Tests
 {
-    // The monitoring web service on 127.0.0.1: records each request and answers with Body.
+    // The monitoring web service on 127.0.0.1: records each request and the client's address
+    // (one per connection), and answers with Body.
     sealed class WebServer : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
         public readonly List<string> Requests = new List<string>();
+        public readonly HashSet<string> Clients = new HashSet<string>();
         public readonly string Url;
         public string Body = "";
 
@@ -41,6 +43,7 @@ namespace Checker2.Tests
                 lock (Requests)
                 {
                     Requests.Add(context.Request.RawUrl);
+                    Clients.Add(context.Request.RemoteEndPoint.ToString());
                 }
                 byte[] body = Encoding.UTF8.GetBytes(Body);
                 context.Response.ContentLength64 = body.Length;
