@@ -75,7 +75,7 @@ namespace Checker2
                 // query unescaped. Any HTTP error status raises a WebException, so true means only
                 // that a response arrived.
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(this.URL + "?id=" + this.id + "&lastbackup=" + lastBackup.ToString("yyyy-MM-dd,HH:mm:ss"));
-                using HttpWebResponse responce = (HttpWebResponse)request.GetResponse();
+                using HttpWebResponse response = (HttpWebResponse)request.GetResponse();
 
                 return true;
             }

@@ -73,7 +73,7 @@ namespace Checker2
                 try
                 {
                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Url);
-                    using HttpWebResponse responce = (HttpWebResponse)request.GetResponse();
+                    using HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                     return true;
                 }
                 catch
