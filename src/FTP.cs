@@ -34,21 +34,20 @@ namespace Checker2
         }
         public void SendLastFileCopy()
         {
-            string param = LastFile(pathLogs);
-            string name = param;
+            string file = LastFile(pathLogs);
+            string name = file;
             string ext = "";
-            if (param.LastIndexOf(".") > 0)
+            if (file.LastIndexOf(".") > 0)
             {
-                name = param.Substring(0, param.LastIndexOf("."));
-                ext = param.Substring(name.Length + 1);
+                name = file.Substring(0, file.LastIndexOf("."));
+                ext = file.Substring(name.Length + 1);
             }
             string newname = name + "_copy." + ext;
-            File.Copy(param, newname, true);
+            File.Copy(file, newname, true);
             SendFile(newname);
         }
-        private void SendFile(string param)
+        private void SendFile(string file)
         {
-            string file = param.ToString();
             string name = Path.GetFileName(file);
             for (int i = 0; i < 3; i++)
             {
