@@ -36,16 +36,16 @@ namespace Checker2
         /// </summary>
         public string Find()
         {
-            string lastDates = "";
+            string subfolders = "";
             if (Directory.Exists(this.path))
             {
                 string[] folders = Directory.GetDirectories(this.path);
                 foreach (var folder in folders)
                 {
-                    lastDates += folder + ", ";
+                    subfolders += folder + ", ";
                 }
             }
-            return lastDates;
+            return subfolders;
         }
 
         /// <summary>
