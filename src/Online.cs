@@ -45,7 +45,7 @@ namespace Checker2
             }
             if (needFTP)
             {
-                link += "&dlltime=" + LastFile(pathFTPfolder).ToString();
+                link += "&dlltime=" + DllTime(pathFTPfolder).ToString();
             }
             try
             {
@@ -67,7 +67,7 @@ namespace Checker2
                 return Result.Fail;
             }
         }
-        private DateTime LastFile(string path)
+        private DateTime DllTime(string path)
         {
             if (File.Exists(Path.Combine(path, "CardServer.dll")))
             {
